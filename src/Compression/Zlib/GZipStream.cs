@@ -475,7 +475,7 @@ namespace NativeExcel.Compression.Zlib
                         int read=
                             _basestream.Read(
                                         start_out.Buffer,
-                                        start_out.Offset,
+                                        (int)z_stream.NextOut,
                                         (int)z_stream.AvailableOut);
                         z_stream.UpdateNextOut(read);
                     }
