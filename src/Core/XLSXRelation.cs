@@ -64,7 +64,7 @@ namespace NativeExcel.Core
 		#endregion
 
 		#region Equals
-		public bool Equals(Hashtable obj) {
+		public override bool Equals(object obj) {
             // If parameter is null return false.
             if (obj == null) 
 			{
@@ -73,7 +73,7 @@ namespace NativeExcel.Core
 
 			if ((Object) this == (Object) obj) return true; 
 			
-            // Throws InvalidCastException when given a Hashtable that is not an XLSXRelation.
+            // Throws InvalidCastException when given an object that is not an XLSXRelation.
             XLSXRelation p = (XLSXRelation)obj;
             if (_type != p._type) return false;
             if (_target != p._target) return false;
