@@ -946,11 +946,11 @@ namespace NativeExcel.Core
 				// colour index written below comes from this copy.
 				b = b.CloneBIFF5(_colormanager);
 				// In the long at offset 12, bottom style goes to bits 22-24 and bottom colour to
-				// bits 25-31.
+				// bits 25-31; bits 0-21 keep their value.
 				flags1 = Data.GetLong(12);
 				style = b.Bottom.Style;
 				flags2 = _colormanager.GetColorIndexToSore(b.Bottom.Color);
-				flags1 = (flags1 & 0xFFC00000) | ((uint)(style & 7) << 22);
+				flags1 = (flags1 & 0x003FFFFF) | ((uint)(style & 7) << 22);
 				flags1 = flags1 | ((flags2 & 127) << 25);
 				Data.SetLong(flags1, 12);
 
