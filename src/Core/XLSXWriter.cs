@@ -2360,10 +2360,11 @@ namespace NativeExcel.Core
             {
                 xf = 0;
                 // Only cell xfs carry xfId, the link to their parent style record. It is written
-                // only when it is not the default 0.
+                // only when it is not the default 0. The format list's save index is already
+                // 0-based, so it is not reduced.
                 if (f.styleIndex >= 0)
                 {
-                    xf = FBook._XFList.GetSaveIndex(f.styleIndex) - 1;
+                    xf = FBook._XFList.GetSaveIndex(f.styleIndex);
                     if (xf >= 0)
                         xf = FXFTranslation[xf];
                 }
