@@ -620,8 +620,7 @@ namespace NativeExcel.Core
         }
 
         /// <summary>
-        /// Only the literal "1" yields true. Any other present value, including "true", yields
-        /// false.
+        /// "1" and "true" yield true. Any other present value yields false.
         /// </summary>
         bool AttrValueAsBoolean(string attrname, bool DefaultValue)
         {
@@ -649,7 +648,7 @@ namespace NativeExcel.Core
                     }
                     else
                     {
-                        Result = (_XMLReader.Value == "1");
+                        Result = (_XMLReader.Value == "1" || _XMLReader.Value == "true");
                     }
                     _XMLReader.MoveToElement();
                 }
@@ -1037,7 +1036,7 @@ namespace NativeExcel.Core
                 {
                     if( _XMLReader.NodeType != XmlNodeType.Element ) continue;
                     tagname = _XMLReader.Name;
-                    if( _Name2RecID.Contains(tagname) ) inrecid = (int)_Name2RecID[tagname];
+                    inrecid = _Name2RecID.Contains(tagname) ? (int)_Name2RecID[tagname] : 0;
                     if( inrecid > 0) Result = ParseWorkbookRecord(inrecid);
                 }
             }
@@ -1065,7 +1064,7 @@ namespace NativeExcel.Core
                     if( _XMLReader.NodeType != XmlNodeType.Element ) continue;
 
                     tagname = _XMLReader.Name;
-                    if( _Name2RecID.Contains(tagname) ) inrecid = (int)_Name2RecID[tagname];
+                    inrecid = _Name2RecID.Contains(tagname) ? (int)_Name2RecID[tagname] : 0;
                     
                     if (inrecid > 0)
                     {
@@ -1084,8 +1083,9 @@ namespace NativeExcel.Core
         /// <summary>
         /// Sheets are 1-based in the collection and visited in workbook order. A Target such as
         /// "worksheets/sheet1.xml" gives the relations part "/xl/worksheets/_rels/sheet1.xml.rels";
-        /// the 11 characters cut are "worksheets/". The Target is taken as relative to /xl/. A
-        /// sheet whose r:id has no relation stays empty.
+        /// the 11 characters cut are "worksheets/". The Target is taken as relative to /xl/; an
+        /// absolute one such as "/xl/worksheets/sheet1.xml" first has "/xl/" cut. A sheet whose
+        /// r:id has no relation stays empty.
         /// </summary>
         int ParseWorksheets()
         {
@@ -1102,6 +1102,7 @@ namespace NativeExcel.Core
                     if (_WorkbookRelations.Exists(rid))
                     {
                         fext = _WorkbookRelations.ById(rid).Target;
+                        if (fext.IndexOf("/xl/") == 0) fext = fext.Substring(4);
                         if (fext.IndexOf("worksheets/") == 0)
                         {
                             relname = "/xl/worksheets/_rels/" + fext.Substring(11) + ".rels";
@@ -1330,7 +1331,7 @@ namespace NativeExcel.Core
 
         int Parse_WB_WORKBOOKPR()
         {
-            _book._1904 = (ushort)AttrValueAsInt32("date1904", 0);
+            _book._1904 = (ushort)(AttrValueAsBoolean("date1904", false) ? 1 : 0);
             return 0;
         }
 
@@ -2882,7 +2883,7 @@ namespace NativeExcel.Core
                         isFormula = true;
                         Result = Parse_WS_f(r, c);
                     }
-                    else if (stag == "v" && isInline == false)
+                    else if (stag == "v" && isInline == false && isFormula == false)
                     {
                         VExists = true;
                         if (t == "n")
@@ -2922,8 +2923,8 @@ namespace NativeExcel.Core
                 // their format.
                 _sheet.SetXFIndex(r, c, xfindex);
 
-                // When an f child is present, the cached v value is not written; the cell keeps
-                // only the compiled formula from Parse_WS_f.
+                // When an f child is present, the cached v value is not read (it may be empty); the
+                // cell keeps only the compiled formula from Parse_WS_f.
                 if (isFormula)
                 {
                     _tmp++;

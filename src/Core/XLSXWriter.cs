@@ -620,7 +620,8 @@ namespace NativeExcel.Core
 
         /// <summary>
         /// Workbook-level names are written first, with no localSheetId. After them come each
-        /// sheet's own names, with localSheetId set to the sheet's 0-based position.
+        /// sheet's print area, print titles and own names, with localSheetId set to the sheet's
+        /// 0-based position.
         /// &lt;definedNames&gt; is opened on the first name, so it is never written empty.
         /// </summary>
         private int Store_WB_definedNames()
@@ -643,6 +644,8 @@ namespace NativeExcel.Core
                 int wcount = FBook.worksheets.Count;
                 for (int wi = 1; wi <= wcount; wi++)
                 {
+                    Store_WB_PrintArea(wi, ref nameexist);
+                    Store_WB_PrintTitle(wi, ref nameexist);
                     DefinedNames wnms = nms.GetChild(FBook.worksheets[wi].SheetID);
                     if (wnms != null)
                     {
