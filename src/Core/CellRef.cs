@@ -14,6 +14,7 @@ namespace NativeExcel.Core
 		public bool BoolValue;
 		internal double Number;
 		internal CompiledFormula Formula;
+		private bool _calculating;
 		public bool Merged;
 		public CellRef MergeCell;
 		/// <summary>
@@ -49,11 +50,23 @@ namespace NativeExcel.Core
 		}
 
 		/// <summary>
-		/// The formula's value; NotCalculated, as values are not computed yet.
+		/// The formula's value, computed on the sheet's workbook; NotCalculated for what is not
+		/// computed here, and for a cell met again while it is being computed. A cell without a
+		/// formula gives its value.
 		/// </summary>
 		public CalcRetCode GetCellValue(Worksheet sheet, out object Value) {
+			if (ValueType != CellRefValueType.Formula) {
+				Value = GetValue(sheet);
+				return CalcRetCode.Ok;
+			}
 			Value = null;
-			return CalcRetCode.NotCalculated;
+			if (_calculating) return CalcRetCode.NotCalculated;
+			_calculating = true;
+			try {
+				return CalculationEngine.Calculate(Formula, sheet, out Value);
+			} finally {
+				_calculating = false;
+			}
 		}
 	}
 }
