@@ -29,11 +29,12 @@ namespace NativeExcel.Core
 		/// The names of the sheet with that id; null when it has none.
 		/// </summary>
 		public DefinedNames GetChild(int SheetID) {
-			return (DefinedNames)_children[SheetID];
+			DefinedNames r = (DefinedNames)_children[SheetID];
+			return r != null && r.Count > 0 ? r : null;
 		}
 
 		internal DefinedNames GetOrAddChild(int SheetID) {
-			DefinedNames r = GetChild(SheetID);
+			DefinedNames r = (DefinedNames)_children[SheetID];
 			if (r == null) {
 				r = new DefinedNames();
 				_children[SheetID] = r;

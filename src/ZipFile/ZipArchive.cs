@@ -22,9 +22,12 @@ namespace NativeExcel.ZipFile
 		#region Properties
 		private Stream _stream;
 		/// <summary>
-		/// Read: lower-case entry name to ZipEntry. Write: the entries in the order written.
+		/// Read: lower-case entry name to ZipEntry.
 		/// </summary>
 		private Hashtable _entries;
+		/// <summary>
+		/// Write: the entries in the order written, for the central directory.
+		/// </summary>
 		private ArrayList _written;
 		private long _position;
 		private ZipEntryStream _openfile;
