@@ -7,6 +7,10 @@ public class FormatsAndStringsTests
     public void DefaultsSaveTheTwoRequiredRecordsAndFills()
     {
         XFList list = new XFList();
+        list.Colors.SetColor(8, System.Drawing.Color.Red);
+        Assert.True(list.Colors.PaletteIsChanged);
+        list.Clear();   // tables and palette as new
+        Assert.False(list.Colors.PaletteIsChanged);
         list.FillDefault2007();
         list.CreateAllReferredList(0, i => false);
         Assert.Equal(2, list.ReferredListSize);

@@ -27,7 +27,6 @@ namespace NativeExcel.Core
 		#region Constructors and Destructors
 		public XFList()
 		{
-			_colormanager = new ColorManager();
 			Clear();
 		}
 		#endregion
@@ -48,9 +47,10 @@ namespace NativeExcel.Core
 
 		#region Public Methods
 		/// <summary>
-		/// Empties every table; the palette stays.
+		/// Empties every table and puts back the default palette.
 		/// </summary>
 		public void Clear() {
+			_colormanager = new ColorManager();
 			_formats = new ArrayList();
 			_refcounts = new ArrayList();
 			_fonts = new XLSStyleFonts();
