@@ -1,5 +1,3 @@
-using NativeExcel.Formula;
-
 namespace NativeExcel.Core
 {
 	/// <summary>
@@ -41,8 +39,8 @@ namespace NativeExcel.Core
 		/// 1-based corners.
 		/// </summary>
 		public void SetPrintArea(int r1, int c1, int r2, int c2) {
-			PrintArea = "$" + FormulaNode.ColumnName(c1 - 1) + "$" + r1;
-			if (r1 != r2 || c1 != c2) PrintArea += ":$" + FormulaNode.ColumnName(c2 - 1) + "$" + r2;
+			PrintArea = "$" + XLSXWriter.ColIndexToColName(c1) + "$" + r1;
+			if (r1 != r2 || c1 != c2) PrintArea += ":$" + XLSXWriter.ColIndexToColName(c2) + "$" + r2;
 		}
 
 		/// <summary>

@@ -3071,7 +3071,7 @@ namespace NativeExcel.Core
         /// Example: 28 becomes 27, 27 % 26 = 1 gives "B", then (27 / 26) - 1 = 0 gives "A", so the
         /// result is "AB".
         /// </summary>
-        private static string ColIndexToColName(int Index)
+        internal static string ColIndexToColName(int Index)
         {
             Index--;
             string result;

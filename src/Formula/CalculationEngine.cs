@@ -12,8 +12,6 @@ namespace NativeExcel.Formula
 	/// </summary>
 	public static class CalculationEngine
 	{
-		private static readonly string[] _errors = { "#NULL!", "#DIV/0!", "#VALUE!", "#REF!", "#NAME?", "#NUM!", "#N/A" };
-
 		/// <summary>
 		/// Numbers are doubles (or other numeric types); the date system does not change that.
 		/// </summary>
@@ -74,7 +72,7 @@ namespace NativeExcel.Formula
 					Value = node.Text == "TRUE";
 					return CalcRetCode.Ok;
 				case FormulaNode.NodeKind.Error:
-					return (CalcRetCode)(Array.IndexOf(_errors, node.Text) + 1);
+					return (CalcRetCode)(Array.IndexOf(FormulaParser._errors, node.Text) + 1);
 				case FormulaNode.NodeKind.Missing:
 					return CalcRetCode.Ok;
 				case FormulaNode.NodeKind.Paren:

@@ -1,4 +1,5 @@
 using System.Text;
+using NativeExcel.Core;
 
 namespace NativeExcel.Formula
 {
@@ -103,7 +104,8 @@ namespace NativeExcel.Formula
 
 		private string RefText() {
 			string r1 = (AbsRow1 ? "$" : "") + (Row1 + 1), r2 = (AbsRow2 ? "$" : "") + (Row2 + 1);
-			string c1 = (AbsCol1 ? "$" : "") + ColumnName(Col1), c2 = (AbsCol2 ? "$" : "") + ColumnName(Col2);
+			string c1 = (AbsCol1 ? "$" : "") + XLSXWriter.ColIndexToColName(Col1 + 1);
+			string c2 = (AbsCol2 ? "$" : "") + XLSXWriter.ColIndexToColName(Col2 + 1);
 			switch (Form) {
 				case RefForm.Cell:
 					return c1 + r1;
@@ -114,18 +116,6 @@ namespace NativeExcel.Formula
 				default:
 					return c1 + ":" + c2;
 			}
-		}
-
-		/// <summary>
-		/// The letters of a 0-based column: 0 is "A", 27 is "AB".
-		/// </summary>
-		internal static string ColumnName(int col) {
-			string r = "";
-			for (col++; col > 0; col /= 26) {
-				col--;
-				r = (char)('A' + col % 26) + r;
-			}
-			return r;
 		}
 	}
 }

@@ -19,7 +19,10 @@ namespace NativeExcel.Formula
 		private static readonly Regex _number = new Regex(@"\G([0-9]+\.?[0-9]*|\.[0-9]+)([eE][+-]?[0-9]+)?");
 		private static readonly Regex _name = new Regex(@"\G[A-Za-z_\\][A-Za-z0-9_.\\?]*");
 		private static readonly Regex _sheet = new Regex(@"\G('(?:[^']|'')+'|[A-Za-z0-9_.]+)!");
-		private static readonly string[] _errors = { "#NULL!", "#DIV/0!", "#VALUE!", "#REF!", "#NAME?", "#NUM!", "#N/A" };
+		/// <summary>
+		/// The error literals, in the order of their CalcRetCode (1 to 7).
+		/// </summary>
+		internal static readonly string[] _errors = { "#NULL!", "#DIV/0!", "#VALUE!", "#REF!", "#NAME?", "#NUM!", "#N/A" };
 		private static readonly string[][] _operators = {
 			new string[] { "<=", ">=", "<>", "<", ">", "=" },
 			new string[] { "&" },

@@ -92,7 +92,7 @@ namespace NativeExcel.Compression.Zlib
             strm = z_stream;
             level = Level < 0 ? 6 : Math.Min(Level, 9);
             chain = max_chain[level];
-            for (int i = 0; i < head.Length; i++) head[i] = -1;
+            Array.Fill(head, -1);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace NativeExcel.Compression.Zlib
                     PutBits(0, 3);
                     AlignBits();
                     PutBits(0xFFFF0000u, 32);
-                    for (int i = 0; i < head.Length; i++) head[i] = -1;
+                    Array.Fill(head, -1);
                     dirty = false;
                 }
                 else if (flush == FlushMode.Z_FINISH)
