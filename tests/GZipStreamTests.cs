@@ -10,13 +10,16 @@ public class GZipStreamTests
     static byte[] Compress(byte[] data, int chunk, bool flushBetween, int level = -1)
     {
         MemoryStream ms = new MemoryStream();
-        GZipStream gz = new GZipStream(new KeepOpen(ms), level);
-        for (int i = 0; i < data.Length; i += chunk)
+        // An explicit Close inside a using block: the Dispose after it does nothing.
+        using (GZipStream gz = new GZipStream(new KeepOpen(ms), level))
         {
-            gz.Write(data, i, Math.Min(chunk, data.Length - i));
-            if (flushBetween && i == 0) gz.Flush();
+            for (int i = 0; i < data.Length; i += chunk)
+            {
+                gz.Write(data, i, Math.Min(chunk, data.Length - i));
+                if (flushBetween && i == 0) gz.Flush();
+            }
+            gz.Close();
         }
-        gz.Close();
         return ms.ToArray();
     }
 

@@ -612,7 +612,10 @@ namespace NativeExcel.Compression.Zlib
         /// </remarks>
         public override void Close() {
             // Finishes deflate, then writes the trailer. The base stream is closed even if
-            // finishing throws, and it is set to null, so this instance cannot be used afterwards.
+            // finishing throws, and it is set to null, so this instance cannot be used afterwards
+            // and a second Close, such as the Dispose of a using block, does nothing.
+            if(_basestream==null)
+                return;
             try {
                 if(_compressionmode==CompressionMode.Compress) {
                     if(do_flush(FlushMode.Z_FINISH)!=CompressionReturnCode.Z_OK) {
