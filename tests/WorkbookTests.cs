@@ -24,6 +24,33 @@ public class WorkbookTests
         return again;
     }
 
+    /// <summary>
+    /// Saves the book, replaces text in its parts as another writer would have put it, and opens
+    /// the result.
+    /// </summary>
+    static Workbook SavePatchAndOpen(Workbook book, params (string part, string find, string replace)[] patches)
+    {
+        MemoryStream saved = new MemoryStream();
+        Assert.Equal(1, XLSXWriter.SaveXLSXStream(book, saved, "", XlFileFormat.xlOpenXMLWorkbook));
+        MemoryStream ms = new MemoryStream();
+        ms.Write(saved.ToArray());
+        using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Update, true))
+            foreach (var p in patches)
+            {
+                var entry = zip.GetEntry(p.part);
+                string xml;
+                using (StreamReader r = new StreamReader(entry.Open())) xml = r.ReadToEnd();
+                Assert.Contains(p.find, xml);
+                entry.Delete();
+                using (StreamWriter w = new StreamWriter(zip.CreateEntry(p.part).Open()))
+                    w.Write(xml.Replace(p.find, p.replace));
+            }
+        Workbook again = new Workbook();
+        XlFileFormat format;
+        Assert.Equal(0, XLSXReader.OpenXLSXStream(again, new MemoryStream(ms.ToArray()), "", out format));
+        return again;
+    }
+
     static object Value(Worksheet sheet, int row, int col)
     {
         return sheet.Cells[row, col].Value;
@@ -164,6 +191,30 @@ public class WorkbookTests
         Assert.Equal("x", Value(s, 4, 2));
         Assert.Equal(new[] { 3, 4 }, new[] { again.SST.UniqueCount, again.SST.TotalCount });   // "x" once
         Assert.Equal("A1:C4", XLSXWriter.Range2ST_Ref(s.UsedRange));
+    }
+
+    /// <summary>
+    /// What other writers put in: an unknown element after workbookPr, array formulas with and
+    /// without a cached value, and a shared string with a phonetic reading.
+    /// </summary>
+    [Fact]
+    public void ReadsWhatOtherWritersAdd()
+    {
+        Workbook book = new Workbook();
+        book._1904 = 1;
+        Worksheet sheet = book.Worksheets.Add();
+        sheet.Cells[1, 1].Value = "Kanji";
+        sheet.Cells[1, 2].Value = 7.0;
+        sheet.Cells[1, 3].Value = 8.0;
+        Worksheet s = SavePatchAndOpen(book,
+            ("xl/workbook.xml", "<bookViews>", "<fileRecoveryPr repairLoad=\"1\" /><bookViews>"),
+            ("xl/worksheets/sheet1.xml", "<v>7</v>", "<f t=\"array\" ref=\"B1\">A2:A3*2</f><v>22</v>"),
+            ("xl/worksheets/sheet1.xml", "<v>8</v>", "<f t=\"array\" ref=\"C1\">A2:A3*3</f><v></v>"),
+            ("xl/sharedStrings.xml", "<t>Kanji</t>", "<t>Kanji</t><rPh sb=\"0\" eb=\"5\"><t>kana</t></rPh>")).Worksheets[1];
+        Assert.Equal(1, s.Workbook._1904);
+        Assert.Equal(22.0, Value(s, 1, 2));
+        Assert.Null(Value(s, 1, 3));
+        Assert.Equal("Kanji", Value(s, 1, 1));
     }
 
     [Fact]

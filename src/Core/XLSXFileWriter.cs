@@ -153,7 +153,7 @@ namespace NativeExcel.Core
 				}
 				writer.WriteEndElement();
 				}finally{
-					writer.Close();
+					if (writer != null) writer.Close();
 					writer = null;
 				}
 			}

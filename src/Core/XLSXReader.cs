@@ -891,7 +891,7 @@ namespace NativeExcel.Core
         /// <summary>
         /// Builds one string item from plain text and rich text runs. Text outside any run, or in a
         /// run without rPr, is appended with font -1. Run text uses the font index from rPr.
-        /// Carriage returns are removed. Ends on &lt;/si&gt;. For an empty &lt;si/&gt; the reader
+        /// Carriage returns are removed; phonetic readings (rPh) are skipped. Ends on &lt;/si&gt;. For an empty &lt;si/&gt; the reader
         /// moves one node on.
         /// </summary>
         int Parse_sst_item_rtf(int i)
@@ -935,6 +935,10 @@ namespace NativeExcel.Core
                             else if (tagname == "rPr")
                             {
                                 currentxf = Parse_rPr();
+                            }
+                            else if (tagname == "rPh")
+                            {
+                                MoveToElementEnd();
                             }
                             break;
                     }
@@ -1772,9 +1776,9 @@ namespace NativeExcel.Core
                     }
 
                     if( stag == "bgColor")
-                            Parse_color(f.BgColor, 64);
+                            Parse_color(f.BgColor, 65);
                     else if( stag == "fgColor")
-                        Parse_color(f.FgColor, 65);
+                        Parse_color(f.FgColor, 64);
                 }
             }
             } // if fill
@@ -2500,7 +2504,7 @@ namespace NativeExcel.Core
             int tlr, tlc;
             string tlr_str;
             int xSplit, ySplit;
-            string s = AttrValueAsString("state", "");
+            string s = AttrValueAsString("state", "split");
             tlr_str = AttrValueAsString("topLeftCell", "");
             // The return value is ignored. A missing or bad topLeftCell leaves tlr and tlc at 0.
             ST_CellRef2RowCol(0, tlr_str, out tlr, out tlc);
@@ -2516,7 +2520,7 @@ namespace NativeExcel.Core
             if (s == "split")
             {
                 double splitWidth = (xSplit - 390) / 113.879;
-                double splitHeight = (ySplit - 255) / 20;
+                double splitHeight = (ySplit - 255) / 20.0;
                 if (splitWidth < 0) splitWidth = 0;
                 if (splitHeight < 0) splitHeight = 0;
                 // Starts from ScrollRow and ScrollColumn set by topLeftCell in Parse_WS_sheetView,
@@ -2880,8 +2884,8 @@ namespace NativeExcel.Core
                     } 
                     if (stag == "f")
                     {
-                        isFormula = true;
                         Result = Parse_WS_f(r, c);
+                        isFormula = _sheet.GetCompiledFormula(r, c) != null;
                     }
                     else if (stag == "v" && isInline == false && isFormula == false)
                     {
@@ -2923,15 +2927,16 @@ namespace NativeExcel.Core
                 // their format.
                 _sheet.SetXFIndex(r, c, xfindex);
 
-                // When an f child is present, the cached v value is not read (it may be empty); the
-                // cell keeps only the compiled formula from Parse_WS_f.
+                // When Parse_WS_f gave the cell a formula, the cached v value is not read (it may
+                // be empty); the cell keeps only the compiled formula. A formula it skipped or could
+                // not compile, such as an array formula, leaves the cell its cached value.
                 if (isFormula)
                 {
                     _tmp++;
                 }
                 else if (VExists)
                 {
-                    if (t == "n")
+                    if (t == "n" && !double.IsNaN(doubleValue))
                     {
                         _sheet.Cells[r + 1, c + 1].Value = doubleValue;
                     }
@@ -3040,7 +3045,7 @@ namespace NativeExcel.Core
             else
             {
                 // Formula types other than normal and shared (array, data table) are skipped and
-                // leave no formula on the cell.
+                // leave no formula on the cell; Parse_WS_c then gives it the cached value.
                 MoveToElementEnd();
             }
             return Result;
@@ -3048,13 +3053,14 @@ namespace NativeExcel.Core
 
         /// <summary>
         /// XmlConvert uses invariant XML number syntax, e.g. "1.5E-3". A malformed value throws,
-        /// and Open returns -1.
+        /// and Open returns -1. An empty value, as some writers leave on a formula cell with no
+        /// cached result, gives NaN, which the cell does not take.
         /// </summary>
         int Parse_WS_v_n(ref double Value)
         {
             int Result = 0;
             string s = ReadContent();
-            Value = XmlConvert.ToDouble(s);
+            Value = s.Length == 0 ? double.NaN : XmlConvert.ToDouble(s);
             return Result;
         }
 

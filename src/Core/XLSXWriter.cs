@@ -223,31 +223,37 @@ namespace NativeExcel.Core
             FWSRelations = new XLSXRelations();
 
             // Formula text is produced with the engine switched to its 2007 settings.
-            // RestoreSettings then switches it back.
+            // RestoreSettings then switches it back, also when a step throws.
             FBook.FormulaEngine.Set2007Settings();
-            int result = FillContentTypes();
-            if (result >= 0)
-                result = PrepareStore();
+            int result;
+            try
+            {
+                result = FillContentTypes();
+                if (result >= 0)
+                    result = PrepareStore();
 
-            if (result >= 0)
-                result = StoreStyles();
+                if (result >= 0)
+                    result = StoreStyles();
 
-            if (result >= 0)
-                result = Store_SST();
+                if (result >= 0)
+                    result = Store_SST();
 
-            if (result >= 0)
-                result = StoreWorksheets();
+                if (result >= 0)
+                    result = StoreWorksheets();
 
-            if (result >= 0)
-                result = StoreWorkbook();
+                if (result >= 0)
+                    result = StoreWorkbook();
 
-            if (result >= 0)
-                result = Store_WB_rels();
+                if (result >= 0)
+                    result = Store_WB_rels();
 
-            if (result >= 0)
-                result = StoreRootRels();
-
-            FBook.FormulaEngine.RestoreSettings();
+                if (result >= 0)
+                    result = StoreRootRels();
+            }
+            finally
+            {
+                FBook.FormulaEngine.RestoreSettings();
+            }
 
             return result;
         }
