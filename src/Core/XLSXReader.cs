@@ -891,8 +891,8 @@ namespace NativeExcel.Core
         /// <summary>
         /// Builds one string item from plain text and rich text runs. Text outside any run, or in a
         /// run without rPr, is appended with font -1. Run text uses the font index from rPr.
-        /// Carriage returns are removed; phonetic readings (rPh) are skipped. Ends on &lt;/si&gt;. For an empty &lt;si/&gt; the reader
-        /// moves one node on.
+        /// Carriage returns are removed; phonetic readings (rPh) are skipped. Ends on &lt;/si&gt;.
+        /// For an empty &lt;si/&gt; the reader moves one node on.
         /// </summary>
         int Parse_sst_item_rtf(int i)
         {
