@@ -7,8 +7,6 @@ namespace NativeExcel.Core
 	{
 		ColorIndex = 0,
 		ThemeIndex = 1,
-		RGBValue = 2,
-		ColorTheme = ThemeIndex,
-		ColorRgb = RGBValue
+		RGBValue = 2
 	}
 }

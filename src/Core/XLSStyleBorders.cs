@@ -359,7 +359,7 @@ namespace NativeExcel.Core
 		public int SetBottomColor(int Index, Color Value) {
 			XLSStyleBorder b = GetBorder(Index);
 			StyleColor c = new StyleColor(Value);
-			if (!(b.Bottom.Color.Equals((object)c))) {
+			if (!(b.Bottom.Color.Equals(c))) {
 				b = (XLSStyleBorder)b.Clone();
 				b.Bottom.Color.Assign(c);
 				b.Bottom.AfterChangeColor();
@@ -452,7 +452,7 @@ namespace NativeExcel.Core
 		public int SetLeftColor(int Index, Color Value) {
 			XLSStyleBorder b = GetBorder(Index);
 			StyleColor c = new StyleColor(Value);
-			if (!(b.Left.Color.Equals((object)c))) {
+			if (!(b.Left.Color.Equals(c))) {
 				b = (XLSStyleBorder)b.Clone();
 				b.Left.Color.Assign(c);
 				b.Left.AfterChangeColor();
@@ -537,7 +537,7 @@ namespace NativeExcel.Core
 		public int SetTopColor(int Index, Color Value) {
 			XLSStyleBorder b = GetBorder(Index);
 			StyleColor c = new StyleColor(Value);
-			if (!(b.Top.Color.Equals((object)c))) {
+			if (!(b.Top.Color.Equals(c))) {
 				b = (XLSStyleBorder)b.Clone();
 				b.Top.Color.Assign(c);
 				b.Top.AfterChangeColor();
@@ -622,7 +622,7 @@ namespace NativeExcel.Core
 		public int SetRightColor(int Index, Color Value) {
 			XLSStyleBorder b = GetBorder(Index);
 			StyleColor c = new StyleColor(Value);
-			if (!(b.Right.Color.Equals((object)c))) {
+			if (!(b.Right.Color.Equals(c))) {
 				b = (XLSStyleBorder)b.Clone();
 				b.Right.Color.Assign(c);
 				b.Right.AfterChangeColor();
@@ -962,11 +962,11 @@ namespace NativeExcel.Core
 				flags1 |= (uint)(b.Right.Style & 7) << 6;
 
 				flags2 = _colormanager.GetColorIndexToSore(b.Top.Color);
-				flags1 |= (uint)(flags2 & 127) << 9;
+				flags1 |= (flags2 & 127) << 9;
 				flags2 = _colormanager.GetColorIndexToSore(b.Left.Color);
-				flags1 |= (uint)(flags2 & 127) << 16;
+				flags1 |= (flags2 & 127) << 16;
 				flags2 = _colormanager.GetColorIndexToSore(b.Right.Color);
-				flags1 |= (uint)(flags2 & 127) << 23;
+				flags1 |= (flags2 & 127) << 23;
 				Data.SetLong(flags1, 16);
 			} else {
 				// The long at offset 14 is overwritten whole. Left, right, top and bottom styles
@@ -980,9 +980,9 @@ namespace NativeExcel.Core
 				flags1 |= (uint)(b.Bottom.Style & 15) << 12;
 
 				flags2 = _colormanager.GetColorIndexToSore(b.Left.Color);
-				flags1 |= (uint)(flags2 & 127) << 16;
+				flags1 |= (flags2 & 127) << 16;
 				flags2 = _colormanager.GetColorIndexToSore(b.Right.Color);
-				flags1 |= (uint)(flags2 & 127) << 23;
+				flags1 |= (flags2 & 127) << 23;
 
 				// Both flags share the single diagonal style and colour written at offset 18, so
 				// both diagonals can be shown, but never with different lines.

@@ -1101,7 +1101,7 @@ namespace NativeExcel.Core
                 string rid, fname, fext, relname;
                 for (int i = 1; i <= wb_sc; i++)	//порядок листов
                 {
-                    _sheet = (Worksheet)_book.Worksheets[i];
+                    _sheet = _book.Worksheets[i];
                     rid = _sheet._Rid;
                     if (_WorkbookRelations.Exists(rid))
                     {
@@ -1299,7 +1299,7 @@ namespace NativeExcel.Core
                     if (_XMLReader.Name == "sheet")
                     {
                         string sh = AttrValueAsString("name");
-                        Worksheet ws = (Worksheet)_book.Worksheets.Add();
+                        Worksheet ws = _book.Worksheets.Add();
                         ws.Name = sh;
 
                         string shstate = AttrValueAsString("state", "visible");
@@ -1571,25 +1571,25 @@ namespace NativeExcel.Core
         int Parse_color(StyleColor c, int autocolorindex)
         {
             int colorindex = autocolorindex;
-            int coltype = (int)ColorType.ColorIndex;
+            ColorType coltype = ColorType.ColorIndex;
             if (_XMLReader.GetAttribute("indexed") != null)
             {
                 colorindex = AttrValueAsInt32("indexed");
-                coltype = (int)ColorType.ColorIndex;
+                coltype = ColorType.ColorIndex;
             }
             else if (_XMLReader.GetAttribute("rgb") != null)
             {
                 string sAARRGGBB = AttrValueAsString("rgb");
                 colorindex = int.Parse(sAARRGGBB, System.Globalization.NumberStyles.AllowHexSpecifier) & 0xFFFFFF;
-                coltype = (int)ColorType.ColorRgb;
+                coltype = ColorType.RGBValue;
             }
             else if (_XMLReader.GetAttribute("theme") != null)
             {
                 colorindex = AttrValueAsInt32("theme");
-                coltype = (int)ColorType.ColorTheme;
+                coltype = ColorType.ThemeIndex;
             }
             double tint = AttrValueAsDouble("tint", 0.0);
-            c.Assign((ColorType)coltype, (uint)colorindex, tint);
+            c.Assign(coltype, (uint)colorindex, tint);
             
             return 0;
         }

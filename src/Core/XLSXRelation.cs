@@ -71,7 +71,7 @@ namespace NativeExcel.Core
                 return false;
             }
 
-			if ((Object) this == (Object) obj) return true; 
+			if (this == obj) return true; 
 			
             // Throws InvalidCastException when given an object that is not an XLSXRelation.
             XLSXRelation p = (XLSXRelation)obj;

@@ -539,7 +539,7 @@ namespace NativeExcel.Core
 
         private int Store_WB_sheet(int index)
         {
-            Worksheet sheet = (Worksheet)FBook.Worksheets[index];
+            Worksheet sheet = FBook.Worksheets[index];
             FXMLWriter.WriteStartElement("sheet");
             SetAttrString("name", sheet.Name);
             SetAttrInt32("sheetId", sheet.SheetID);
@@ -633,7 +633,7 @@ namespace NativeExcel.Core
         private int Store_WB_definedNames()
         {
             int result = 1;
-            DefinedNames nms = (DefinedNames)FBook.Names;
+            DefinedNames nms = FBook.Names;
             bool nameexist = false;
             if (nms != null)
             {
@@ -642,7 +642,7 @@ namespace NativeExcel.Core
                 {
                     for (int i = 1; i <= count; i++)
                     {
-                        DefinedName nm = (DefinedName)nms[i];
+                        DefinedName nm = nms[i];
                         if (nm != null)
                             Store_WB_definedName(nm, 0, ref nameexist);
                     }
@@ -660,7 +660,7 @@ namespace NativeExcel.Core
                         {
                             for (int i = 1; i <= count; i++)
                             {
-                                DefinedName nm = (DefinedName)wnms[i];
+                                DefinedName nm = wnms[i];
                                 if (nm != null)
                                     Store_WB_definedName(nm, wi, ref nameexist);
                             }
@@ -1028,7 +1028,7 @@ namespace NativeExcel.Core
 
         private int Store_WS_selection()
         {
-            string sqref = Range2ST_Ref((CellRange)FSheet.Selection);
+            string sqref = Range2ST_Ref(FSheet.Selection);
             // A selection of just A1 is the default and is left out. An empty reference means the
             // selection could not be encoded.
             if (sqref != "" && sqref != "A1")
@@ -1403,7 +1403,7 @@ namespace NativeExcel.Core
                         // itself, is recorded. Each area is therefore listed once.
                         // Store_WS_mergeCells reads this list after sheetData, so it cannot come
                         // earlier.
-                        if (c.Merged && (c == (CellRef)c.MergeCell) )
+                        if (c.Merged && (c == c.MergeCell) )
                         {
                             FMergedCells.Add(c);
                         }
@@ -1844,7 +1844,7 @@ namespace NativeExcel.Core
                     SetAttrInt32("theme", (int)color.ColorValue);
                     break;
                 case ColorType.RGBValue:
-                    uint rgbval = (uint)color.ColorValue;
+                    uint rgbval = color.ColorValue;
                     StoreRGBValue("rgb", rgbval);
                     break;
                     
@@ -2981,7 +2981,7 @@ namespace NativeExcel.Core
             int result = 1;
             FXMLWriter.WriteStartElement("hyperlink");
 
-            CellRange cr = (CellRange)hlink.Range;
+            CellRange cr = hlink.Range;
 
             string srange = EncodeCellRange(cr.FirstRow , cr.FirstCol, cr.LastRow, cr.LastCol);
             SetAttrString("ref", srange);
