@@ -44,10 +44,7 @@ namespace NativeExcel.Core
 			_activesheet = null;
 		}
 
-		public XFList xflist { get { return _XFList; } }
 		public Worksheets Worksheets { get { return _sheets; } }
-		public Worksheets worksheets { get { return _sheets; } }
-		public Worksheets _worksheets { get { return _sheets; } }
 
 		/// <summary>
 		/// The sheet last activated, else the first.

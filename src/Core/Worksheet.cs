@@ -18,7 +18,7 @@ namespace NativeExcel.Core
 		public string Name;
 		public XlSheetVisibility Visible = XlSheetVisibility.xlSheetVisible;
 		public string VBAObjectName = "";
-		public PageSetup _pagesetup = new PageSetup();
+		private PageSetup _pagesetup = new PageSetup();
 		public Outline Outline = new Outline();
 		public bool DisplayRightToLeft;
 		public bool DisplayGridlines = true;

@@ -1346,7 +1346,7 @@ namespace NativeExcel.Core
         int PostProcess()
         {
             int Result = 0;
-            _book.worksheets.SetFirstSheet(_FirstSheetIndex + 1);
+            _book.Worksheets.SetFirstSheet(_FirstSheetIndex + 1);
             if (_ActiveSheetIndex < _book.Worksheets.Count) _book.Worksheets[_ActiveSheetIndex + 1].Activate();
             return Result;
         }
@@ -1456,7 +1456,7 @@ namespace NativeExcel.Core
 
                 if (name == "_xlnm.Print_Titles")
                 {
-					_book._worksheets[localSheetId+1]._pagesetup.SetPrintTitles(content);
+					_book.Worksheets[localSheetId+1].PageSetup.SetPrintTitles(content);
                 }
             }
             else

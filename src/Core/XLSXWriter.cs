@@ -509,8 +509,8 @@ namespace NativeExcel.Core
             // omitted.
             if (FBook.ActiveSheet.Index > 1)
                 SetAttrInt32("activeTab", FBook.ActiveSheet.Index - 1);
-            if (FBook.worksheets._firstsheet>0)
-                SetAttrInt32("firstSheet", FBook.worksheets._firstsheet);
+            if (FBook.Worksheets._firstsheet>0)
+                SetAttrInt32("firstSheet", FBook.Worksheets._firstsheet);
             SetAttrString("xWindow", "120");
             SetAttrString("yWindow", "120");
             SetAttrString("windowWidth", "17040");
@@ -523,7 +523,7 @@ namespace NativeExcel.Core
         {
             int result = 1;
             FXMLWriter.WriteStartElement("sheets");
-            int count = FBook.worksheets.Count;
+            int count = FBook.Worksheets.Count;
             if (count > 0)
             {
                 for (int i = 1; i <= count; i++)
@@ -647,12 +647,12 @@ namespace NativeExcel.Core
                             Store_WB_definedName(nm, 0, ref nameexist);
                     }
                 }
-                int wcount = FBook.worksheets.Count;
+                int wcount = FBook.Worksheets.Count;
                 for (int wi = 1; wi <= wcount; wi++)
                 {
                     Store_WB_PrintArea(wi, ref nameexist);
                     Store_WB_PrintTitle(wi, ref nameexist);
-                    DefinedNames wnms = nms.GetChild(FBook.worksheets[wi].SheetID);
+                    DefinedNames wnms = nms.GetChild(FBook.Worksheets[wi].SheetID);
                     if (wnms != null)
                     {
                         count = wnms.Count;
@@ -711,12 +711,12 @@ namespace NativeExcel.Core
         private int Store_WB_PrintArea(int sheetindex, ref bool nameexist)
         {
             int result = 1;
-            if (FBook.worksheets[sheetindex].PageSetup.PrintArea != "")
+            if (FBook.Worksheets[sheetindex].PageSetup.PrintArea != "")
             {
-                string Parea = FBook.worksheets[sheetindex].PageSetup.PrintArea;
+                string Parea = FBook.Worksheets[sheetindex].PageSetup.PrintArea;
                 if (Parea.IndexOf("!") < 0)
                 {
-                    Parea = "'" + FBook.worksheets[sheetindex].Name + "'!" + Parea;
+                    Parea = "'" + FBook.Worksheets[sheetindex].Name + "'!" + Parea;
                 }
                 if (!nameexist)
                 {
@@ -734,22 +734,22 @@ namespace NativeExcel.Core
         private int Store_WB_PrintTitle(int sheetindex, ref bool nameexist)
         {
             int result = 1;
-            if ((FBook.worksheets[sheetindex].PageSetup.PrintTitleRows != "") || (FBook.worksheets[sheetindex].PageSetup.PrintTitleColumns != ""))
+            if ((FBook.Worksheets[sheetindex].PageSetup.PrintTitleRows != "") || (FBook.Worksheets[sheetindex].PageSetup.PrintTitleColumns != ""))
             {
-                string TitleRows = FBook.worksheets[sheetindex].PageSetup.PrintTitleRows;
+                string TitleRows = FBook.Worksheets[sheetindex].PageSetup.PrintTitleRows;
                 if (TitleRows != String.Empty)
                 {
                     if (TitleRows.IndexOf("!") < 0)
                     {
-                        TitleRows = "'" + FBook.worksheets[sheetindex].Name + "'!" + TitleRows;
+                        TitleRows = "'" + FBook.Worksheets[sheetindex].Name + "'!" + TitleRows;
                     }
                 }
-                string TitleColumns = FBook.worksheets[sheetindex].PageSetup.PrintTitleColumns;
+                string TitleColumns = FBook.Worksheets[sheetindex].PageSetup.PrintTitleColumns;
                 if (TitleColumns != String.Empty)
                 {
                     if (TitleColumns.IndexOf("!") < 0)
                     {
-                        TitleColumns = "'" + FBook.worksheets[sheetindex].Name + "'!" + TitleColumns;
+                        TitleColumns = "'" + FBook.Worksheets[sheetindex].Name + "'!" + TitleColumns;
                     }
                 }
                 string TitleRef = TitleRows;
@@ -798,7 +798,7 @@ namespace NativeExcel.Core
         private int StoreWorksheet(int index)
         {
             FWSRelations.Clear();
-            FSheet = FBook.worksheets[index];
+            FSheet = FBook.Worksheets[index];
             FActivePane = "";
             int result;
             string xmlname = "sheet" + index.ToString() + ".xml";
@@ -2643,7 +2643,7 @@ namespace NativeExcel.Core
             
             // The 64-entry palette is written only when it was changed, so an unchanged palette
             // leaves the default in effect.
-            if (FBook.xflist.Colors.PaletteIsChanged)
+            if (FBook._XFList.Colors.PaletteIsChanged)
             {
                 FXMLWriter.WriteStartElement("colors");
                 FXMLWriter.WriteStartElement("indexedColors");
@@ -2655,7 +2655,7 @@ namespace NativeExcel.Core
                         // ToArgb returns a signed value. Casting it to uint keeps the alpha byte
                         // in the top position. Example: opaque red, -65536, becomes 0xFFFF0000 and
                         // is written as "ffff0000".
-                        rgbval = (uint)FBook.xflist.Colors.GetColor(i - 1).ToArgb();
+                        rgbval = (uint)FBook._XFList.Colors.GetColor(i - 1).ToArgb();
                         StoreRGBValue("rgb", rgbval);                        
                         FXMLWriter.WriteEndElement();
                     }
