@@ -949,7 +949,7 @@ namespace NativeExcel.Core
 				// bits 25-31; bits 0-21 keep their value.
 				flags1 = Data.GetLong(12);
 				style = b.Bottom.Style;
-				flags2 = _colormanager.GetColorIndexToSore(b.Bottom.Color);
+				flags2 = _colormanager.GetColorIndexToStore(b.Bottom.Color);
 				flags1 = (flags1 & 0x003FFFFF) | ((uint)(style & 7) << 22);
 				flags1 = flags1 | ((flags2 & 127) << 25);
 				Data.SetLong(flags1, 12);
@@ -961,11 +961,11 @@ namespace NativeExcel.Core
 				flags1 |= (uint)(b.Left.Style & 7) << 3;
 				flags1 |= (uint)(b.Right.Style & 7) << 6;
 
-				flags2 = _colormanager.GetColorIndexToSore(b.Top.Color);
+				flags2 = _colormanager.GetColorIndexToStore(b.Top.Color);
 				flags1 |= (flags2 & 127) << 9;
-				flags2 = _colormanager.GetColorIndexToSore(b.Left.Color);
+				flags2 = _colormanager.GetColorIndexToStore(b.Left.Color);
 				flags1 |= (flags2 & 127) << 16;
-				flags2 = _colormanager.GetColorIndexToSore(b.Right.Color);
+				flags2 = _colormanager.GetColorIndexToStore(b.Right.Color);
 				flags1 |= (flags2 & 127) << 23;
 				Data.SetLong(flags1, 16);
 			} else {
@@ -979,9 +979,9 @@ namespace NativeExcel.Core
 				flags1 |= (uint)(b.Top.Style & 15) << 8;
 				flags1 |= (uint)(b.Bottom.Style & 15) << 12;
 
-				flags2 = _colormanager.GetColorIndexToSore(b.Left.Color);
+				flags2 = _colormanager.GetColorIndexToStore(b.Left.Color);
 				flags1 |= (flags2 & 127) << 16;
-				flags2 = _colormanager.GetColorIndexToSore(b.Right.Color);
+				flags2 = _colormanager.GetColorIndexToStore(b.Right.Color);
 				flags1 |= (flags2 & 127) << 23;
 
 				// Both flags share the single diagonal style and colour written at offset 18, so
@@ -1000,11 +1000,11 @@ namespace NativeExcel.Core
 				// 0x228488.
 				flags1 = flags1 & 0xFC000000;
 
-				flags2 = _colormanager.GetColorIndexToSore(b.Top.Color);
+				flags2 = _colormanager.GetColorIndexToStore(b.Top.Color);
 				flags1 |= flags2 & 127;
-				flags2 = _colormanager.GetColorIndexToSore(b.Bottom.Color);
+				flags2 = _colormanager.GetColorIndexToStore(b.Bottom.Color);
 				flags1 |= (flags2 & 127) << 7;
-				flags2 = _colormanager.GetColorIndexToSore(b.Diagonal.Color);
+				flags2 = _colormanager.GetColorIndexToStore(b.Diagonal.Color);
 				flags1 |= (flags2 & 127) << 14;
 
 				flags1 |= (uint)(b.Diagonal.Style & 15) << 21;
