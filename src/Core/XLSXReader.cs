@@ -56,7 +56,7 @@ namespace NativeExcel.Core
         const int RECID_WS_hyperlinks = 1014;
         const int RECID_WS_sheetProtection = 1015;
 
-        uint _tmp;
+        uint _FormulaCellCount;
 
         XLSXFileReader _FileReader;
         XlFileFormat _fileformat;
@@ -103,8 +103,8 @@ namespace NativeExcel.Core
             // 1 = TopLeftCellRef
             // 2 = BottomRightCellRef
             char ch;
-            int decimals = 0;
-            int us = 0;
+            int rowNumber = 0;
+            int colNumber = 0;
             int len = cellref.Length;
             int p = 0;
             int State = 1;
@@ -131,15 +131,15 @@ namespace NativeExcel.Core
                         // Stops accumulating once the value passes the limit, so a long run of
                         // letters cannot overflow int. The range check after the loop then rejects
                         // it.
-                        if (us > 16384) break;
+                        if (colNumber > 16384) break;
                         ch = cellref[p];
                         if (ch >= 'A' && ch <= 'Z')
                         {
-                            us = ((us * 26) + (ch - 'A') + 1);
+                            colNumber = ((colNumber * 26) + (ch - 'A') + 1);
                         }
                         else if (ch >= 'a' && ch <= 'z')
                         {
-                            us = ((us * 26) + (ch - 'a') + 1);
+                            colNumber = ((colNumber * 26) + (ch - 'a') + 1);
                         }
                         else
                         {
@@ -147,9 +147,9 @@ namespace NativeExcel.Core
                         }
                         p++;
                     } //while
-                    if (us <= 0 || us > 16384) State = -1;
+                    if (colNumber <= 0 || colNumber > 16384) State = -1;
                     else
-                        us--;
+                        colNumber--;
                 }
                 else if (ch >= '0' && ch <= '9')
                 {
@@ -161,7 +161,7 @@ namespace NativeExcel.Core
                     else if (celltype == 2)
                     {
                         State = 2;
-                        us = 16384 - 1;
+                        colNumber = 16384 - 1;
                     }
                 }
                 else
@@ -192,7 +192,7 @@ namespace NativeExcel.Core
                     }
                     else if (celltype == 2)
                     {
-                        decimals = 1048576 - 1;
+                        rowNumber = 1048576 - 1;
                     }
                 }
                 else
@@ -203,11 +203,11 @@ namespace NativeExcel.Core
                         while (p < len)
                         {
                             // Same early stop for long digit runs.
-                            if (decimals > 1048576) break;
+                            if (rowNumber > 1048576) break;
                             ch = cellref[p];
                             if (ch >= '0' && ch <= '9')
                             {
-                                decimals = ((decimals * 10) + (ch - '0'));
+                                rowNumber = ((rowNumber * 10) + (ch - '0'));
                             }
                             else
                             {
@@ -216,9 +216,9 @@ namespace NativeExcel.Core
                             }
                             p++;
                         }
-                        if (decimals <= 0 || decimals > 1048576) State = -1;
+                        if (rowNumber <= 0 || rowNumber > 1048576) State = -1;
                         else
-                            decimals--;
+                            rowNumber--;
                     }
                     // Any text left after the row digits, or a non-digit where the row should
                     // start (e.g. "A-1"), rejects the whole reference.
@@ -228,8 +228,8 @@ namespace NativeExcel.Core
 
             if (State > 0)
             {
-                col = us;
-                row = decimals;
+                col = colNumber;
+                row = rowNumber;
             }
             return State > 0;
         }
@@ -901,7 +901,7 @@ namespace NativeExcel.Core
             string tagname, Text;
             bool cycle = false;
             int Result = 0;
-            int currentxf = -1;
+            int currentfont = -1;
             _XMLReader.MoveToElement();
             if (_XMLReader.IsEmptyElement == false)
             {
@@ -914,7 +914,7 @@ namespace NativeExcel.Core
                         case XmlNodeType.EndElement:
                             if (tagname == "r")
                             {
-                                currentxf = -1;
+                                currentfont = -1;
                             }
                             else if (tagname == "si")
                             {
@@ -926,15 +926,15 @@ namespace NativeExcel.Core
                             {
                                 Text = ReadContent();
                                 Text = Text.Replace("\r", String.Empty);
-                                sitem.Append(Text, currentxf);
+                                sitem.Append(Text, currentfont);
                             }
                             else if (tagname == "r")
                             {
-                                currentxf = -1;
+                                currentfont = -1;
                             }
                             else if (tagname == "rPr")
                             {
-                                currentxf = Parse_rPr();
+                                currentfont = Parse_rPr();
                             }
                             else if (tagname == "rPh")
                             {
@@ -1098,23 +1098,23 @@ namespace NativeExcel.Core
 
             if (wb_sc > 0)
             {
-                string rid, fname, fext, relname;
+                string rid, fname, target, relname;
                 for (int i = 1; i <= wb_sc; i++)	//порядок листов
                 {
                     _sheet = _book.Worksheets[i];
                     rid = _sheet._Rid;
                     if (_WorkbookRelations.Exists(rid))
                     {
-                        fext = _WorkbookRelations.ById(rid).Target;
-                        if (fext.IndexOf("/xl/") == 0) fext = fext.Substring(4);
-                        if (fext.IndexOf("worksheets/") == 0)
+                        target = _WorkbookRelations.ById(rid).Target;
+                        if (target.IndexOf("/xl/") == 0) target = target.Substring(4);
+                        if (target.IndexOf("worksheets/") == 0)
                         {
-                            relname = "/xl/worksheets/_rels/" + fext.Substring(11) + ".rels";
+                            relname = "/xl/worksheets/_rels/" + target.Substring(11) + ".rels";
                             // The result is not checked, so a sheet part without relations still
                             // loads.
                             ParseWorksheetRels(relname);
                         }
-                        fname = "/xl/" + fext;
+                        fname = "/xl/" + target;
                         Result = ParseWorksheet(fname);
                     }
                     if (Result < 0)
@@ -2932,7 +2932,7 @@ namespace NativeExcel.Core
                 // not compile, such as an array formula, leaves the cell its cached value.
                 if (isFormula)
                 {
-                    _tmp++;
+                    _FormulaCellCount++;
                 }
                 else if (VExists)
                 {
@@ -3023,11 +3023,11 @@ namespace NativeExcel.Core
                         _SharedFormulaCells[si] = msc;
 
                         string f = ReadContent();
-                        Formula.CompiledFormula formsm;
-                        formsm = _book.FormulaEngine.Compile(f, _sheet.SheetID, false);
-                        if (formsm != null)
+                        Formula.CompiledFormula compiled;
+                        compiled = _book.FormulaEngine.Compile(f, _sheet.SheetID, false);
+                        if (compiled != null)
                         {
-                            _sheet.SetCompiledFormula(r, c, formsm);
+                            _sheet.SetCompiledFormula(r, c, compiled);
                         }
                     }
                 }
@@ -3035,11 +3035,11 @@ namespace NativeExcel.Core
             else if (FormulaType == 0)
             {
                 string f = ReadContent();
-                CompiledFormula formsm;
-                formsm = _book.FormulaEngine.Compile(f, _sheet.SheetID, false);
-                if (formsm != null)
+                CompiledFormula compiled;
+                compiled = _book.FormulaEngine.Compile(f, _sheet.SheetID, false);
+                if (compiled != null)
                 {
-                    _sheet.SetCompiledFormula(r, c, formsm);
+                    _sheet.SetCompiledFormula(r, c, compiled);
                 }
             }
             else
