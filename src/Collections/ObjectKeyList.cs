@@ -38,7 +38,7 @@ namespace NativeExcel.Collections
 		}
 		#endregion
 
-		#region Accessport
+		#region Accessors
 		public int TransformMode {
 			get { return _transformmode; }
 			set { _transformmode = value; }

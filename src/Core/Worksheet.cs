@@ -47,7 +47,7 @@ namespace NativeExcel.Core
 			rowlist = new RowList(ABook._XFList);
 		}
 
-		#region Accessport
+		#region Accessors
 		public Workbook Workbook { get { return _book; } }
 		public int SheetID { get { return _sheetid; } }
 		public PageSetup PageSetup { get { return _pagesetup; } }

@@ -31,7 +31,7 @@ namespace NativeExcel.Core
 		}
 		#endregion
 
-		#region Accessport
+		#region Accessors
 		public XLSStyleFonts Fonts { get { return _fonts; } }
 		public XLSStyleFills Fills { get { return _fills; } }
 		public XLSStyleBorders Borders { get { return _borders; } }

@@ -87,7 +87,7 @@ namespace NativeExcel.Core
 		private string FPartName;
 		private string FContentType;
 
-		#region Accessport
+		#region Accessors
 		internal bool IsDefault	{get{return FIsDefault;}}
 		internal string PartName {get{return FPartName;}}
 		internal string ContentType {get{return FContentType;}}
@@ -182,7 +182,7 @@ namespace NativeExcel.Core
 		private int _col;
 		#endregion
 
-		#region Accessport
+		#region Accessors
 		internal int Row {get{return _row;}}
 		internal int Col {get{return _col;}}
 		#endregion

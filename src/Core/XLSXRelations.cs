@@ -19,7 +19,7 @@ namespace NativeExcel.Core
 		private int FCurId;
 		#endregion
 
-		#region Accessport
+		#region Accessors
 		internal int Count {get{return GetCount();}}
 		internal XLSXRelation this[int index] {get{return GetItem(index);} set{_arr[index] = value;}}
 		internal XLSXRelation ById(string rid) {return GetItemById(rid);}
