@@ -823,7 +823,6 @@ namespace NativeExcel.Compression.Zlib
             uint len;               /* match length, unused bytes */
             uint dist;              /* match distance */
             mapped_arr from=new mapped_arr((byte[])null, 0); /* where to copy match from */
-            bool __asloop = false;
 
             do
             {			/* do until either in goes to little space OR out goes to little space */
@@ -997,7 +996,7 @@ namespace NativeExcel.Compression.Zlib
                                     _out.PUP = from.PUP;
                             }
                         }
-                        goto _asIf;
+                        continue;
                     }
                     else if ((op & 64) == 0)
                     {              /* 2nd level distance code */
@@ -1029,8 +1028,7 @@ namespace NativeExcel.Compression.Zlib
                     mode = InflateMode.BAD;
                     break;
                 }
-            _asIf: ;
-            } while (__asloop=(_in.Offset < _last.Offset && _out.Offset < _end.Offset));
+            } while (_in.Offset < _last.Offset && _out.Offset < _end.Offset);
             _exit: ;
             /* return unused bytes (on entry, bits < 8, so in won't go too far back) */
             len = bits >> 3;
