@@ -120,19 +120,19 @@ namespace NativeExcel.Compression.Zlib
 
         #region decompress utilities
         /// <summary>
-        /// Returns the next input byte (0..255), or -1 once the base stream has returned zero
-        /// bytes. From then on it always returns -1.
+        /// Returns the next input byte (0..255), or EOF (-1) once the base stream has returned
+        /// zero bytes. From then on it always returns EOF.
         /// </summary>
         private int get_byte() {
             if(_basestream_eof)
-                return -1;
+                return EOF;
 
             if(z_stream.AvailableIn==0) {
                 int t=_basestream.Read(buff,0,buffsize);
                 z_stream.PrepareInBuffer(buff,0,t);
                 if(z_stream.AvailableIn==0) {
                     _basestream_eof=true;
-                    return -1;
+                    return EOF;
                 }
             }
             // Advance first, then read at -1, which is the byte just consumed.
@@ -151,7 +151,7 @@ namespace NativeExcel.Compression.Zlib
             x+=((ulong)get_byte())<<16;
 
             int c=get_byte();
-            if(c==-1)
+            if(c==EOF)
                 z_err=CompressionReturnCode.Z_DATA_ERROR;
 
             x+=((ulong)c)<<24;
@@ -205,7 +205,7 @@ namespace NativeExcel.Compression.Zlib
                 len=(uint)get_byte();
                 len+=(uint)(get_byte()<<8);
 
-                while(len--!=0 && get_byte()!=-1);
+                while(len--!=0 && get_byte()!=EOF);
             }
 
             //skip the orig file name
@@ -216,7 +216,7 @@ namespace NativeExcel.Compression.Zlib
 
                 do {
                     c=get_byte();
-                } while(c!=0 && c!=-1);
+                } while(c!=0 && c!=EOF);
             }
 
             //skip the .gz comment
@@ -225,7 +225,7 @@ namespace NativeExcel.Compression.Zlib
 
                 do {
                     c=get_byte();
-                } while(c!=0 && c!=-1);
+                } while(c!=0 && c!=EOF);
             }
 
             //Checksum
