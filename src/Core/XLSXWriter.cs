@@ -1928,15 +1928,15 @@ namespace NativeExcel.Core
                 FXMLWriter.WriteStartElement("u");
                 // Underline values other than 2, 33 and 34 write <u/> with no val. The schema
                 // reads that as a single underline.
-                switch (font.Underline)
+                switch ((XlUnderlineStyle)font.Underline)
                 {
-                    case 2:
+                    case XlUnderlineStyle.xlUnderlineStyleDouble:
                         SetAttrString("val", "double");
                         break;
-                    case 33:
+                    case XlUnderlineStyle.xlUnderlineStyleSingleAccounting:
                         SetAttrString("val", "singleAccounting");
                         break;
-                    case 34:
+                    case XlUnderlineStyle.xlUnderlineStyleDoubleAccounting:
                         SetAttrString("val", "doubleAccounting");
                         break;
                 }
@@ -1992,60 +1992,60 @@ namespace NativeExcel.Core
         private string InternalPatternToSTPatternType(int pattern)
         {
             string result = "none";
-            switch (pattern)
+            switch ((ColorPattern)pattern)
             {
-                case 1:
+                case ColorPattern.PatternSolid:
                     result = "solid";
                     break;
-                case 2:
+                case ColorPattern.PatternMediumGray:
                     result = "mediumGray";
                     break;
-                case 3:
+                case ColorPattern.PatternDarkGray:
                     result = "darkGray";
                     break;
-                case 4:
+                case ColorPattern.PatternLightGray:
                     result = "lightGray";
                     break;
-                case 5:
+                case ColorPattern.PatternDarkHorizontal:
                     result = "darkHorizontal";
                     break;
-                case 6:
+                case ColorPattern.PatternDarkVertical:
                     result = "darkVertical";
                     break;
-                case 7:
+                case ColorPattern.PatternDarkDown:
                     result = "darkDown";
                     break;
-                case 8:
+                case ColorPattern.PatternDarkUp:
                     result = "darkUp";
                     break;
-                case 9:
+                case ColorPattern.PatternDarkGrid:
                     result = "darkGrid";
                     break;
-                case 10:
+                case ColorPattern.PatternDarkTrellis:
                     result = "darkTrellis";
                     break;
-                case 11:
+                case ColorPattern.PatternLightHorizontal:
                     result = "lightHorizontal";
                     break;
-                case 12:
+                case ColorPattern.PatternLightVertical:
                     result = "lightVertical";
                     break;
-                case 13:
+                case ColorPattern.PatternLightDown:
                     result = "lightDown";
                     break;
-                case 14:
+                case ColorPattern.PatternLightUp:
                     result = "lightUp";
                     break;
-                case 15:
+                case ColorPattern.PatternLightGrid:
                     result = "lightGrid";
                     break;
-                case 16:
+                case ColorPattern.PatternLightTrellis:
                     result = "lightTrellis";
                     break;
-                case 17:
+                case ColorPattern.PatternGray125:
                     result = "gray125";
                     break;
-                case 18:
+                case ColorPattern.PatternGray0625:
                     result = "gray0625";
                     break;
 
@@ -2137,48 +2137,48 @@ namespace NativeExcel.Core
         private string InternalBorderStyleToSTBorderStyle(byte style)
         {
             string result;
-            switch (style)
+            switch ((LinearStyle)style)
             {
-                case 0:
+                case LinearStyle.LineNone:
                     result = "none";
                     break;
-                case 1:
+                case LinearStyle.LineThin:
                     result = "thin";
                     break;
-                case 2:
+                case LinearStyle.LineMedium:
                     result = "medium";
                     break;
-                case 3:
+                case LinearStyle.LineDashed:
                     result = "dashed";
                     break;
-                case 4:
+                case LinearStyle.LineDotted:
                     result = "dotted";
                     break;
-                case 5:
+                case LinearStyle.LineThick:
                     result = "thick";
                     break;
-                case 6:
+                case LinearStyle.LineDouble:
                     result = "double";
                     break;
-                case 7:
+                case LinearStyle.LineHair:
                     result = "hair";
                     break;
-                case 8:
+                case LinearStyle.LineMediumDashed:
                     result = "mediumDashed";
                     break;
-                case 9:
+                case LinearStyle.LineDashDot:
                     result = "dashDot";
                     break;
-                case 10:
+                case LinearStyle.LineMediumDashDot:
                     result = "mediumDashDot";
                     break;
-                case 11:
+                case LinearStyle.LineDashDotDot:
                     result = "dashDotDot";
                     break;
-                case 12:
+                case LinearStyle.LineMediumDashDotDot:
                     result = "mediumDashDotDot";
                     break;
-                case 13:
+                case LinearStyle.LineSlantDashDot:
                     result = "slantDashDot";
                     break;
                 default:
@@ -2280,30 +2280,30 @@ namespace NativeExcel.Core
         {
             string result;
 
-            switch (Value)
+            switch ((escapement)Value)
             {
-                case 0:
+                case escapement.escGeneral:
                     result = "general";
                     break;
-                case 1:
+                case escapement.escLeft:
                     result = "left";
                     break;
-                case 2:
+                case escapement.escCenter:
                     result = "center";
                     break;
-                case 3:
+                case escapement.escRight:
                     result = "right";
                     break;
-                case 4:
+                case escapement.escFill:
                     result = "fill";
                     break;
-                case 5:
+                case escapement.escJustify:
                     result = "justify";
                     break;
-                case 6:
+                case escapement.escCenterAcrossSelection:
                     result = "centerContinuous";
                     break;
-                case 7:
+                case escapement.escDistributed:
                     result = "distributed";
                     break;
                 default:
@@ -2317,21 +2317,21 @@ namespace NativeExcel.Core
         {
             string result;
 
-            switch (Value)
+            switch ((vescapement)Value)
             {
-                case 0:
+                case vescapement.vescTop:
                     result = "top";
                     break;
-                case 1:
+                case vescapement.vescCenter:
                     result = "center";
                     break;
-                case 2:
+                case vescapement.vescBottom:
                     result = "bottom";
                     break;
-                case 3:
+                case vescapement.vescJustify:
                     result = "justify";
                     break;
-                case 4:
+                case vescapement.vescDistributed:
                     result = "distributed";
                     break;
                 default:
@@ -2869,15 +2869,15 @@ namespace NativeExcel.Core
             if (f.Underline != 0)
             {
                 FXMLWriter.WriteStartElement("u");
-                switch (f.Underline)
+                switch ((XlUnderlineStyle)f.Underline)
                 {
-                    case 2:
+                    case XlUnderlineStyle.xlUnderlineStyleDouble:
                         SetAttrString("val", "double");
                         break;
-                    case 33:
+                    case XlUnderlineStyle.xlUnderlineStyleSingleAccounting:
                         SetAttrString("val", "singleAccounting");
                         break;
-                    case 34:
+                    case XlUnderlineStyle.xlUnderlineStyleDoubleAccounting:
                         SetAttrString("val", "doubleAccounting");
                         break;
                 }
