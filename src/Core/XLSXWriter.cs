@@ -50,11 +50,7 @@ namespace NativeExcel.Core
             // A null range gives "".
             if (Range != null)
             {
-                int r1 = Range.FirstRow;
-                int c1, r2 = Range.LastRow;
-                c1 = Range.FirstCol;
-                int c2 = Range.LastCol;
-                return EncodeCellRange(r1, c1, r2, c2);
+                return EncodeCellRange(Range.FirstRow, Range.FirstCol, Range.LastRow, Range.LastCol);
             }
             else
                 return "";
