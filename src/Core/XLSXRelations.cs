@@ -5,8 +5,8 @@ using System.Collections;
 namespace NativeExcel.Core
 {
 	/// <summary>
-	/// _arr keeps insertion order for Store. _hash maps id to relation, and _Hashtable maps
-	/// relation to id.
+	/// _arr keeps insertion order for Store. _relationsById maps id to relation, and
+	/// _idsByRelation maps relation to id.
 	/// </summary>
 	public class XLSXRelations
 	{
@@ -14,8 +14,8 @@ namespace NativeExcel.Core
 
 		#region Properties
 		private ArrayList _arr;
-		private Hashtable _hash;
-		private Hashtable _Hashtable;
+		private Hashtable _relationsById;
+		private Hashtable _idsByRelation;
 		private int FCurId;
 		#endregion
 
@@ -30,8 +30,8 @@ namespace NativeExcel.Core
 		{
 			FCurId = 0;
 			_arr = new ArrayList();
-			_hash = new Hashtable();
-			_Hashtable = new Hashtable(); 
+			_relationsById = new Hashtable();
+			_idsByRelation = new Hashtable(); 
 		}
 		#endregion
 
@@ -45,7 +45,7 @@ namespace NativeExcel.Core
 
 		#region GetItemById
 		private XLSXRelation GetItemById(string rid) {
-			return (XLSXRelation)_hash[rid];
+			return (XLSXRelation)_relationsById[rid];
 		}
 		#endregion
 
@@ -64,10 +64,10 @@ namespace NativeExcel.Core
 		public void Clear(){
 		// Re-Initialise
 			FCurId = 0;
-			_hash = null;
-			_hash = new Hashtable();
-			_Hashtable = null;
-			_Hashtable = new Hashtable();
+			_relationsById = null;
+			_relationsById = new Hashtable();
+			_idsByRelation = null;
+			_idsByRelation = new Hashtable();
 		// Clear Items
 			int FCount = Count;
 			if ( FCount > 0){
@@ -79,7 +79,7 @@ namespace NativeExcel.Core
 
 		#region Exists
 		public bool Exists(string rid) {
-			return _hash.ContainsKey(rid);
+			return _relationsById.ContainsKey(rid);
 		}
 		#endregion
 
@@ -91,30 +91,30 @@ namespace NativeExcel.Core
 		public void Add(string AId, string AType, string ATarget){
 			XLSXRelation rel = new XLSXRelation(AId, AType, ATarget, "");
 			_arr.Add(rel);
-			_hash[AId]=rel;
-			_Hashtable[rel] = AId;
+			_relationsById[AId]=rel;
+			_idsByRelation[rel] = AId;
 		}
 		#endregion
 
 		#region AddItem
 		/// <summary>
-		/// If _Hashtable already has a key equal to the new relation, that key's id is returned and
-		/// nothing is added. Otherwise the counter gives the next id, so the third new item gets
+		/// If _idsByRelation already has a key equal to the new relation, that key's id is returned
+		/// and nothing is added. Otherwise the counter gives the next id, so the third new item gets
 		/// "rId3".
 		/// </summary>
 		public string AddItem(string AType, string ATarget, string ATargetMode){
 			string id;
 			XLSXRelation rel = new XLSXRelation("", AType, ATarget, ATargetMode);
-			if (_Hashtable.ContainsKey(rel)){
-				id = (string)_Hashtable[rel];
+			if (_idsByRelation.ContainsKey(rel)){
+				id = (string)_idsByRelation[rel];
 				rel = null;
 			}else{
 				FCurId+=1;
 				id = "rId" + FCurId.ToString();
 				rel.Id = id;
 				_arr.Add(rel);
-				_hash[id]=rel;
-				_Hashtable[rel] = id;
+				_relationsById[id]=rel;
+				_idsByRelation[rel] = id;
 			}
 			return id;
 		}
