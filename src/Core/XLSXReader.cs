@@ -1475,11 +1475,11 @@ namespace NativeExcel.Core
                     {
                         if (localSheetId >= 0)
                         {
-                            if(_book.Worksheets[localSheetId + 1].Names.Add(name, content, !isHidden) != null){}
+                            _book.Worksheets[localSheetId + 1].Names.Add(name, content, !isHidden);
                         }
                         else
                         {
-                            if(_book.Names.Add(name, content, !isHidden) != null){}
+                            _book.Names.Add(name, content, !isHidden);
                         }
                     }
                 }
